@@ -31,23 +31,6 @@ internal sealed class MainWindow : Window
         startBtn.Classes.Add("primary");
         startBtn.Click += (_, _) => StartTest();
 
-        var skipBtn = new Button { Content = "Skip this test", MinWidth = 140, HorizontalContentAlignment = HorizontalAlignment.Center };
-        skipBtn.Classes.Add("ghost");
-        skipBtn.Click += async (_, _) =>
-        {
-            switch (await ConfirmSkipDialog.ShowAsync(this))
-            {
-                case SkipConfirmResult.Yes:
-                    _poller.Stop();
-                    _statusText!.Text = "Test skipped.";
-                    break;
-                case SkipConfirmResult.No:
-                    StartTest();
-                    _statusText!.Text = "Test re-run from the start. " + _statusText.Text;
-                    break;
-            }
-        };
-
         _axesText = new TextBlock
         {
             Text = "X 0.000   Y 0.000",
@@ -64,6 +47,24 @@ internal sealed class MainWindow : Window
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(0, 0, 0, 22),
         };
+
+        var skipBtn = new Button { Content = "Skip this test", MinWidth = 140, HorizontalContentAlignment = HorizontalAlignment.Center };
+        skipBtn.Classes.Add("ghost");
+        skipBtn.Click += async (_, _) =>
+        {
+            switch (await ConfirmSkipDialog.ShowAsync(this))
+            {
+                case SkipConfirmResult.Yes:
+                    _poller.Stop();
+                    _statusText.Text = "Test skipped.";
+                    break;
+                case SkipConfirmResult.No:
+                    StartTest();
+                    _statusText.Text = "Test re-run from the start. " + _statusText.Text;
+                    break;
+            }
+        };
+
         _poller.AxisSampled += (x, y) =>
             _axesText.Text = string.Format(CultureInfo.InvariantCulture, "X {0:0.000}   Y {1:0.000}", x, y);
 
