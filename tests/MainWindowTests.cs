@@ -53,7 +53,7 @@ public class MainWindowTests
         var window = Open();
         Box(window).Text = "346E:0004";
 
-        Assert.Equal("Yes — skip this test", AnswerSkipDialog(window, "Yes — skip this test"));
+        AnswerSkipDialog(window, "Yes — skip this test");
         Assert.Equal("Test skipped.", Status(window));
 
         AnswerSkipDialog(window, "No — run it again");
@@ -68,7 +68,7 @@ public class MainWindowTests
         return window;
     }
 
-    private static string AnswerSkipDialog(MainWindow window, string answer)
+    private static void AnswerSkipDialog(MainWindow window, string answer)
     {
         Click(ButtonOf(window, "Skip this test"));
         Dispatcher.UIThread.RunJobs();
@@ -76,7 +76,6 @@ public class MainWindowTests
         Click(ButtonOf(dialog, answer));
         Dispatcher.UIThread.RunJobs();
         Assert.Empty(window.OwnedWindows);
-        return answer;
     }
 
     private static Button ButtonOf(Window window, string content)
